@@ -9,6 +9,7 @@ namespace xxk {
 	/// <summary>
 	/// Shows the static about page.
 	/// </summary>
+	[Activity]
 	public class AboutActivity : Activity {
 		// called when this class is first instantiated
 		protected override void OnCreate(Bundle bundle) {

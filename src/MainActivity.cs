@@ -15,6 +15,7 @@ namespace xxk {
 	/// Shows the notices for the day in MainApplication.ThisDate and lets the user step one day
 	/// back or forward; it can never step past today.
 	/// </summary>
+	[Activity]
 	public class MainActivity : Activity {
 		private MainApplication _app;
 		private Button _btnPrevDay, _btnNextDay;

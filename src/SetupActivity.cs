@@ -11,6 +11,7 @@ namespace xxk {
 	/// <summary>
 	/// Edits the school names, one per line, and the auto-clear option.
 	/// </summary>
+	[Activity]
 	public class SetupActivity : Activity {
 		private MainApplication _app;
 		private EditText _etSchoolName;

@@ -12,6 +12,7 @@ namespace xxk {
 	/// Splash screen that opens MainActivity after three seconds or on a tap, whichever comes
 	/// first.
 	/// </summary>
+	[Activity(MainLauncher = true)]
 	public class WelcomeActivity : Activity {
 		private MainApplication _app;
 
