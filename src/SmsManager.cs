@@ -37,7 +37,7 @@ namespace xxk {
 				Uri uriQ = Uri.Parse("content://sms/inbox");
 				string[] aQ = new string[] { "_id", "body" };
 				// SMS dates are in milliseconds since 1970, so the range covers exactly one day;
-				// for example 2020-01-02 becomes 1577923200000 to 1578009600000.
+				// on a phone set to UTC, for example, 2020-01-02 becomes 1577923200000 to 1578009600000.
 				string sSel = "date >= ? and date < ?";
 				string[] auSel = new string[]{ 
 						ConvertToSmsDateTime(_app.ThisDate).ToString(),
@@ -118,9 +118,7 @@ namespace xxk {
 		}
 
 		private double ConvertToSmsDateTime(DateTime t) {
-			// DateTime.Parse here reads the time as local, while SMS dates use UTC, so the day
-			// range is shifted by the device's time zone offset.
-			return (t - DateTime.Parse("1970-01-01")).TotalMilliseconds;
+			return (t.ToUniversalTime() - DateTime.Parse("1970-01-01")).TotalMilliseconds;
 		}
 
 		/// <summary>

@@ -142,5 +142,19 @@ namespace xxk.Tests {
 			Assert.StartsWith("== SetupActivity", Do("menu 1"));
 			Assert.StartsWith("== AboutActivity", Do("back", "menu 2"));
 		}
+
+		[Fact]
+		public void TextBefore8InChinaTimeShowsUnderItsOwnDay() {
+			var zone = Environment.GetEnvironmentVariable("TZ");
+			Environment.SetEnvironmentVariable("TZ", "Asia/Shanghai");
+			TimeZoneInfo.ClearCachedData();
+			try {
+				Assert.Contains("txtContent: early", Do(Sms(0, "【A】early", "07:30"), "launch", "tap", "type etSchoolName A", "click btnSave"));
+				Assert.DoesNotContain("txtContent: early", Do("click btnPrevDay"));
+			} finally {
+				Environment.SetEnvironmentVariable("TZ", zone);
+				TimeZoneInfo.ClearCachedData();
+			}
+		}
 	}
 }
