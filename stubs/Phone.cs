@@ -91,7 +91,6 @@ namespace Android {
 
 		private void Command(string[] w, string command) {
 			var top = Stack.LastOrDefault();
-			var types = GetType().Assembly.GetTypes();
 			switch (w[0]) {
 				case "sms":
 					var p = command.Split(' ', 4);
@@ -99,6 +98,7 @@ namespace Android {
 					Sql("INSERT INTO sms (date, protocol, read, type, body) VALUES (?1, 0, 0, 1, ?2)", date.ToUnixTimeMilliseconds(), p[3]).ExecuteNonQuery();
 					break;
 				case "launch":
+					var types = GetType().Assembly.GetTypes();
 					if (App == null) {
 						App = (Application)Activator.CreateInstance(types.First(t => t.IsDefined(typeof(ApplicationAttribute))), IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
 					}
