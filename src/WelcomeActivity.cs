@@ -30,9 +30,9 @@ namespace xxk {
 
 			// 3秒后进入主win
 			var closeTimer = new Timer(3000);
-			// Elapsed runs on a timer thread, not the UI thread.
+			// Elapsed runs on a timer thread, so CloseThis is run on the UI thread, where taps run too.
 			closeTimer.Elapsed += (sender, e) => {
-				CloseThis();
+				RunOnUiThread(CloseThis);
 				closeTimer.Enabled = false;
 			};
 			closeTimer.Enabled = true;

@@ -158,6 +158,7 @@ namespace Android.App {
 		public void StartActivity(Intent intent) => StartActivityForResult(intent, -1);
 		public void StartActivityForResult(Intent intent, int requestCode) => Phone.Current.Start(this, intent, requestCode);
 		public void SetResult(Result resultCode) => _result = resultCode;
+		public void RunOnUiThread(Action action) => Phone.Current.Run(action);
 
 		public void Finish() {
 			Phone.Current.Run(() => {
