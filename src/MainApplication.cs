@@ -4,7 +4,7 @@ using Android.App;
 using Android.Runtime;
 
 namespace xxk {
-	[global::Android.App.ApplicationAttribute]
+	[Application]
 	public class MainApplication : Application {
 		/// <summary>
 		/// The day shown in MainActivity, always a date with no time part.
