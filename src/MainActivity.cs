@@ -126,9 +126,7 @@ namespace xxk {
 		}
 
 		private void ShowMsgList() {
-			List<XxtMsg> t = _app.SmsMan.GetDayMsgs();
-
-			_lvMsgList.Adapter = new ItemAdapter(this, t);
+			_lvMsgList.Adapter = new ItemAdapter(this, _app.SmsMan.GetDayMsgs());
 		}
 
 		private class ItemAdapter : BaseAdapter<XxtMsg> {
